@@ -6,6 +6,7 @@ using System.Windows;
 using System.Runtime.Serialization.Json;
 
 using System.Windows.Media.Imaging;
+using System.Net;
 
 using System;
 using RingTone.Settings;
