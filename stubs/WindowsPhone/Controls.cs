@@ -17,7 +17,7 @@ namespace System.Windows
 
         public DependencyObject LoadContent()
         {
-            return null;
+            return (DependencyObject)Xaml.Build(Content, Component, new System.Collections.Generic.Dictionary<string, object>());
         }
     }
 }

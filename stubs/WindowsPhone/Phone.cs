@@ -3,6 +3,8 @@
 // lifetime service, the system tray, the application bar and the tasks that the app starts.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Xml.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
@@ -37,19 +39,63 @@ namespace Microsoft.Phone.Controls
 
     public class PhoneApplicationFrame : FrameworkElement
     {
+        private readonly Stack<PhoneApplicationPage> backStack = new Stack<PhoneApplicationPage>();
+
         public object Content { get; private set; }
 
         public event EventHandler<NavigationEventArgs> Navigated;
         public event EventHandler<NavigationFailedEventArgs> NavigationFailed;
 
+        // Creates the page whose x:Class the XAML at source names, e.g. "/MainPage.xaml".
         public bool Navigate(Uri source)
         {
-            return false;
+            PhoneApplicationPage page;
+            try
+            {
+                Assembly app = Application.Current.GetType().Assembly;
+                string xaml = source.OriginalString.TrimStart('/');
+                string pageClass = XDocument.Load(Application.GetResourceStream(new Uri("/" + app.GetName().Name + ";component/" + xaml, UriKind.Relative)).Stream).Root.Attribute(XName.Get("Class", "http://schemas.microsoft.com/winfx/2006/xaml")).Value;
+                page = (PhoneApplicationPage)Activator.CreateInstance(app.GetType(pageClass));
+            }
+            catch (Exception e)
+            {
+                if (NavigationFailed != null)
+                {
+                    NavigationFailed(this, new NavigationFailedEventArgs(source, e));
+                }
+                return false;
+            }
+            page.Uri = source;
+            if (Content != null)
+            {
+                backStack.Push((PhoneApplicationPage)Content);
+            }
+            Show(page);
+            return true;
         }
 
-        // The phone's back key.
+        // The phone's back key: returns to the previous page instance.
         public void GoBack()
         {
+            Show(backStack.Pop());
+        }
+
+        private void Show(PhoneApplicationPage page)
+        {
+            PhoneApplicationPage left = Content as PhoneApplicationPage;
+            NavigationEventArgs args = new NavigationEventArgs(page, page.Uri);
+            page.NavigationService = new NavigationService(this);
+            if (left != null)
+            {
+                left.NavigatedFrom(args);
+            }
+            Content = page;
+            page.NavigatedTo(args);
+            if (Navigated != null)
+            {
+                Navigated(this, args);
+            }
+            page.RaiseLoaded();
         }
     }
 

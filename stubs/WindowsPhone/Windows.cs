@@ -48,6 +48,10 @@ namespace System.Windows
         // Builds the object tree that the component's XAML declares.
         public static void LoadComponent(object component, Uri resourceLocator)
         {
+            using (Stream stream = GetResourceStream(resourceLocator).Stream)
+            {
+                Xaml.Load(component, stream);
+            }
         }
 
         // Opens "/Assembly;component/path" from that assembly's embedded resources.
@@ -86,6 +90,7 @@ namespace System.Windows
     {
         private object dataContext;
         internal Dictionary<string, object> Names;
+        internal List<Binding> Bindings = new List<Binding>();
 
         public FrameworkElement()
         {
@@ -109,6 +114,19 @@ namespace System.Windows
             set
             {
                 dataContext = value;
+                RefreshBindings();
+            }
+        }
+
+        private void RefreshBindings()
+        {
+            foreach (Binding binding in Bindings)
+            {
+                binding.Refresh();
+            }
+            foreach (FrameworkElement child in Children)
+            {
+                child.RefreshBindings();
             }
         }
 

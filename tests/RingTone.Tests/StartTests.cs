@@ -1,5 +1,7 @@
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Windows.Controls;
+using Microsoft.Phone.Controls;
 using RingTone.Models;
 using Xunit;
 
@@ -27,6 +29,16 @@ namespace RingTone.Tests
             Assert.Equal(new[] { "光良", "周杰伦" }, history.Select(s => s.AuthorName));
             Assert.Equal(new[] { 2, 1 }, history.Select(s => s.SongInfoId));
             Assert.Equal(new[] { 12, 11 }, history.Select(s => s.MusicId));
+
+            App app;
+            MainPage page = Phone.Start(out app);
+            Assert.Same(page, app.RootFrame.Content);
+            Assert.Same(app.RootFrame, app.RootVisual);
+            Assert.IsType<ListBox>(page.FindName("RandomListBox"));
+            Assert.IsType<ListBox>(page.FindName("SearchListBox"));
+            Assert.IsType<TextBox>(page.FindName("SearchTextBox"));
+            Assert.IsType<Panorama>(page.FindName("MainPano"));
+            Assert.Equal(new[] { "童话 光良", "晴天 周杰伦" }, Phone.Rows((ListBox)page.FindName("HistoryListBox")));
         }
     }
 }
