@@ -245,23 +245,86 @@ namespace System.Windows.Controls
 
     public class MediaElement : FrameworkElement
     {
-        public Uri Source { get; set; }
+        private Uri source;
+        private bool opened;
+
         public Duration NaturalDuration { get; private set; }
         public MediaElementState CurrentState { get; private set; }
 
         public event EventHandler<RoutedEventArgs> MediaOpened;
         public event EventHandler<RoutedEventArgs> CurrentStateChanged;
 
+        // Setting it, to null too, closes the media that SetSource opened.
+        public Uri Source
+        {
+            get
+            {
+                return source;
+            }
+            set
+            {
+                source = value;
+                opened = false;
+                SetState(MediaElementState.Closed);
+            }
+        }
+
+        // Takes over the stream: reads it whole, closes it, measures its MP3 frames and raises
+        // MediaOpened. Media that can't be read raises nothing.
         public void SetSource(Stream stream)
         {
+            MemoryStream media = new MemoryStream();
+            using (stream)
+            {
+                stream.Position = 0;
+                stream.CopyTo(media);
+            }
+            media.Position = 0;
+            try
+            {
+                using (NLayer.MpegFile mpeg = new NLayer.MpegFile(media))
+                {
+                    NaturalDuration = new Duration(mpeg.Duration);
+                }
+            }
+            catch (Exception)
+            {
+                return;
+            }
+            opened = true;
+            SetState(MediaElementState.Stopped);
+            if (MediaOpened != null)
+            {
+                MediaOpened(this, new RoutedEventArgs());
+            }
         }
 
         public void Play()
         {
+            if (opened)
+            {
+                SetState(MediaElementState.Playing);
+            }
         }
 
         public void Stop()
         {
+            if (opened)
+            {
+                SetState(MediaElementState.Stopped);
+            }
+        }
+
+        private void SetState(MediaElementState state)
+        {
+            if (CurrentState != state)
+            {
+                CurrentState = state;
+                if (CurrentStateChanged != null)
+                {
+                    CurrentStateChanged(this, new RoutedEventArgs());
+                }
+            }
         }
     }
 }

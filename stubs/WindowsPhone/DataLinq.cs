@@ -14,6 +14,8 @@ namespace System.Data.Linq
 {
     public class DataContext : IDisposable
     {
+        // Contexts on other threads read and write the same file.
+        private static readonly object FileLock = new object();
         private readonly string fileName;
         private readonly List<ITable> tables = new List<ITable>();
 
@@ -22,6 +24,7 @@ namespace System.Data.Linq
         {
             fileName = connectionString.Substring(connectionString.IndexOf("isostore:/") + "isostore:/".Length);
             JObject saved = null;
+            lock (FileLock)
             using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 if (store.FileExists(fileName))
@@ -77,6 +80,7 @@ namespace System.Data.Linq
             {
                 saved[table.Name] = table.Save();
             }
+            lock (FileLock)
             using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
             using (StreamWriter writer = new StreamWriter(store.OpenFile(fileName, FileMode.Create)))
             {

@@ -3,6 +3,7 @@
 // lifetime service, the system tray, the application bar and the tasks that the app starts.
 using System;
 using System.Collections.Generic;
+using System.IO.IsolatedStorage;
 using System.Reflection;
 using System.Xml.Linq;
 using System.Windows;
@@ -277,8 +278,18 @@ namespace Microsoft.Phone.Tasks
 
         public event EventHandler<TaskEventArgs> Completed;
 
+        // The chooser saves the ringtone when Source ("isostore:/name") is a file of the app's store.
         public void Show()
         {
+            bool exists;
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                exists = store.FileExists(Source.OriginalString.Substring("isostore:/".Length));
+            }
+            if (Completed != null)
+            {
+                Completed(this, new TaskEventArgs(exists ? TaskResult.OK : TaskResult.Cancel));
+            }
         }
     }
 }

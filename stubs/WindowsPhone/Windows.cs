@@ -176,8 +176,14 @@ namespace System.Windows
         Cancel = 2
     }
 
+    // Records each text it shows and answers as the user was set to answer beforehand.
     public static class MessageBox
     {
+        public static readonly List<string> Shown = new List<string>();
+
+        // The user's answer to the next message box; OK when none is set.
+        public static MessageBoxResult? NextResult;
+
         public static MessageBoxResult Show(string messageBoxText)
         {
             return Show(messageBoxText, "", MessageBoxButton.OK);
@@ -185,7 +191,11 @@ namespace System.Windows
 
         public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button)
         {
-            return MessageBoxResult.None;
+            Shown.Add(messageBoxText);
+            Console.WriteLine("[{0}] {1}", caption, messageBoxText);
+            MessageBoxResult result = NextResult ?? MessageBoxResult.OK;
+            NextResult = null;
+            return result;
         }
     }
 }

@@ -78,7 +78,7 @@ namespace RingTone.Tests
             {
                 return condition();
             }
-            catch (InvalidOperationException)
+            catch (Exception)
             {
                 return false;
             }
