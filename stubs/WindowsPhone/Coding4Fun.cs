@@ -1,5 +1,6 @@
 // Stand-in for the Coding4Fun phone toolkit: the toast, the round button and the byte comparison.
 using System;
+using System.Collections.Generic;
 using System.Windows.Controls;
 
 namespace Coding4Fun.Phone.Controls
@@ -8,13 +9,18 @@ namespace Coding4Fun.Phone.Controls
     {
     }
 
+    // Records and prints each toast that it shows.
     public class ToastPrompt
     {
+        public static readonly List<ToastPrompt> Shown = new List<ToastPrompt>();
+
         public string Title { get; set; }
         public string Message { get; set; }
 
         public void Show()
         {
+            Shown.Add(this);
+            Console.WriteLine("[toast] {0} {1}", Title, Message);
         }
     }
 }

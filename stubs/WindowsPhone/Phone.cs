@@ -261,12 +261,17 @@ namespace Microsoft.Phone.Tasks
         public TaskResult TaskResult { get; private set; }
     }
 
+    // Records and prints each address that it is asked to open; there is no browser here.
     public class WebBrowserTask
     {
+        public static readonly List<Uri> Shown = new List<Uri>();
+
         public Uri Uri { get; set; }
 
         public void Show()
         {
+            Shown.Add(Uri);
+            Console.WriteLine("[browser] " + Uri);
         }
     }
 
