@@ -125,8 +125,6 @@ namespace System.Windows.Controls
 
     public class Slider : Control
     {
-        public double Minimum { get; set; }
-        public double Maximum { get; set; }
         public double Value { get; set; }
 
         // Gesture: the user drags the thumb to a value.
@@ -374,10 +372,7 @@ namespace System.Windows.Media
     public enum MediaElementState
     {
         Closed,
-        Opening,
-        Buffering,
         Playing,
-        Paused,
         Stopped
     }
 }
@@ -408,25 +403,15 @@ namespace System.Windows.Navigation
 {
     public class NavigationEventArgs : EventArgs
     {
-        public NavigationEventArgs(object content, Uri uri)
-        {
-            Content = content;
-            Uri = uri;
-        }
-
-        public object Content { get; private set; }
-        public Uri Uri { get; private set; }
     }
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        public NavigationFailedEventArgs(Uri uri, Exception exception)
+        public NavigationFailedEventArgs(Exception exception)
         {
-            Uri = uri;
             Exception = exception;
         }
 
-        public Uri Uri { get; private set; }
         public Exception Exception { get; private set; }
     }
 

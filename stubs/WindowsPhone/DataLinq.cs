@@ -181,10 +181,7 @@ namespace System.Data.Linq.Mapping
     public enum AutoSync
     {
         Default,
-        Always,
-        Never,
-        OnInsert,
-        OnUpdate
+        OnInsert
     }
 
     [AttributeUsage(AttributeTargets.Class)]

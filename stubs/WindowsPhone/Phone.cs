@@ -17,7 +17,6 @@ namespace Microsoft.Phone.Controls
     {
         public NavigationService NavigationService { get; internal set; }
         public ApplicationBar ApplicationBar { get; set; }
-        internal Uri Uri;
 
         protected virtual void OnNavigatedTo(NavigationEventArgs e)
         {
@@ -62,11 +61,10 @@ namespace Microsoft.Phone.Controls
             {
                 if (NavigationFailed != null)
                 {
-                    NavigationFailed(this, new NavigationFailedEventArgs(source, e));
+                    NavigationFailed(this, new NavigationFailedEventArgs(e));
                 }
                 return false;
             }
-            page.Uri = source;
             if (Content != null)
             {
                 backStack.Push((PhoneApplicationPage)Content);
@@ -84,7 +82,7 @@ namespace Microsoft.Phone.Controls
         private void Show(PhoneApplicationPage page)
         {
             PhoneApplicationPage left = Content as PhoneApplicationPage;
-            NavigationEventArgs args = new NavigationEventArgs(page, page.Uri);
+            NavigationEventArgs args = new NavigationEventArgs();
             page.NavigationService = new NavigationService(this);
             if (left != null)
             {
@@ -106,7 +104,6 @@ namespace Microsoft.Phone.Controls
 
     public class Panorama : Control
     {
-        public object Title { get; set; }
         public int SelectedIndex { get; private set; }
 
         public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
@@ -127,7 +124,6 @@ namespace Microsoft.Phone.Controls
 
     public class PanoramaItem : ContentControl
     {
-        public object Header { get; set; }
     }
 
     public class ContextMenu : FrameworkElement
@@ -220,14 +216,12 @@ namespace Microsoft.Phone.Shell
             Buttons = new List<object>();
         }
 
-        public bool IsVisible { get; set; }
         public IList<object> Buttons { get; private set; }
     }
 
     public class ApplicationBarIconButton
     {
         public Uri IconUri { get; set; }
-        public string Text { get; set; }
 
         public event EventHandler Click;
 

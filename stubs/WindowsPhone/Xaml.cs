@@ -5,7 +5,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -173,15 +172,6 @@ namespace System.Windows
             if (type == typeof(Uri))
             {
                 return new Uri(text, UriKind.RelativeOrAbsolute);
-            }
-            double number;
-            if (type == typeof(double) && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
-            {
-                return number;
-            }
-            if (type == typeof(bool))
-            {
-                return bool.Parse(text);
             }
             return type == typeof(string) ? text : null;
         }
