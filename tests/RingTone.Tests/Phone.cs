@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Linq;
@@ -64,12 +64,7 @@ namespace RingTone.Tests
         // Waits until the condition holds, or fails after the time limit.
         public static void WaitFor(Func<bool> condition, int seconds = 10)
         {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!Holds(condition))
-            {
-                Assert.True(watch.Elapsed.TotalSeconds < seconds, "timed out waiting");
-                System.Threading.Thread.Yield();
-            }
+            Assert.True(SpinWait.SpinUntil(() => Holds(condition), TimeSpan.FromSeconds(seconds)), "timed out waiting");
         }
 
         private static bool Holds(Func<bool> condition)
