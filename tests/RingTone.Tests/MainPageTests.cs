@@ -49,11 +49,15 @@ namespace RingTone.Tests
             App app;
             MainPage page = Phone.Start(out app);
             TextBox searchBox = (TextBox)page.FindName("SearchTextBox");
-            int before = Phone.Service.Requests.Count;
+            int before = Phone.Requests("www.youdao.com/m/search");
 
             searchBox.Type("   ");
             searchBox.ReleaseKey(Key.Enter);
-            Assert.Equal(before, Phone.Service.Requests.Count);
+            // A real keyword follows; once its rows show, only its conversion has been asked for.
+            searchBox.Type("光良");
+            searchBox.ReleaseKey(Key.Enter);
+            Phone.WaitFor(() => Phone.Rows((ListBox)page.FindName("SearchListBox")).SequenceEqual(new[] { "童话 光良" }));
+            Assert.Equal(before + 1, Phone.Requests("www.youdao.com/m/search"));
         }
 
         [Fact]
