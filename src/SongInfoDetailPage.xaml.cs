@@ -52,10 +52,19 @@ namespace RingTone
         GameTimer timer;
         SongInfoController Controller = new SongInfoController();
         /// <summary>
-        /// Set only when this page paused, or will let the chooser pause, music it does not own;
-        /// every ZuneResume call depends on it.
+        /// Set only when this page paused, or will let the chooser pause, music it does not own,
+        /// and cleared once the measure or the chooser is done; every ZuneResume call depends on it.
         /// </summary>
         bool resumeMediaPlayerAfterDone = false;
+        /// <summary>
+        /// The song this page shows, kept for callbacks that may arrive after another song is
+        /// selected.
+        /// </summary>
+        SongInfo songInfo;
+        /// <summary>
+        /// The song file that MediaPlaybackFull measures, closed once it has opened.
+        /// </summary>
+        IsolatedStorageFileStream fullSongFileStream;
 
         public SongInfoDetailPage()
         {
@@ -79,11 +88,14 @@ namespace RingTone
         {
             base.OnNavigatedTo(e);
             CheckSongInfoExist();
+            songInfo = App.DetailViewModel.SelectedSongInfo;
+            timer.Start();
         }
         protected override void OnNavigatedFrom(NavigationEventArgs e)
         {
             base.OnNavigatedFrom(e);
             ZuneResume();
+            timer.Stop();
         }
 
         /// <summary>
@@ -144,7 +156,7 @@ namespace RingTone
         /// </summary>
         private bool DownloadSuccessCallback()
         {
-            App.ViewModel.AddSongInfo(App.DetailViewModel.SelectedSongInfo);
+            App.ViewModel.AddSongInfo(songInfo);
 
             ArrayUtils.Sort(App.ViewModel.HistoryListItems, (songInfo) => { return songInfo.AuthorName; });
             GetFullSongDuration();
@@ -163,13 +175,13 @@ namespace RingTone
             {
                 using (IsolatedStorageFile storageFile = IsolatedStorageFile.GetUserStoreForApplication())
                 {
-                    if (storageFile.FileExists((DataContext as ViewModels.SongInfoDetailViewModel).SelectedSongInfo.LocalFileName))
+                    if (storageFile.FileExists(songInfo.LocalFileName))
                     {
                         // Pause first so the background music does not fight the hidden player for
                         // audio.
                         ZunePause();
-                        IsolatedStorageFileStream fileStream = storageFile.OpenFile((DataContext as ViewModels.SongInfoDetailViewModel).SelectedSongInfo.LocalFileName, FileMode.Open);
-                        MediaPlaybackFull.SetSource(fileStream);
+                        fullSongFileStream = storageFile.OpenFile(songInfo.LocalFileName, FileMode.Open);
+                        MediaPlaybackFull.SetSource(fullSongFileStream);
                         MediaPlaybackFull.Play();
                     }
                 }
@@ -200,6 +212,11 @@ namespace RingTone
             // on every press.
             MediaPlayback.Stop();
             MediaPlayback.Source = null;
+            // An unmeasured song has no duration to slice with.
+            if (App.DetailViewModel.SelectedSongInfo.DurationTicks == 0)
+            {
+                return;
+            }
 
             if (MediaPlayback.Source == null)
             {
@@ -248,10 +265,10 @@ namespace RingTone
                         {
                             tempFileStream.Write(buff, 0, buff.Length);
                             tempFileStream.Flush();
-                            // Source is set while the temp stream is still open, before the using
-                            // block closes it.
-                            MediaPlayback.SetSource(tempFileStream);
                         }
+                        // The player reads its stream after SetSource returns, so it gets the
+                        // clip's bytes in memory, not the temp stream that the using block closed.
+                        MediaPlayback.SetSource(new MemoryStream(buff));
 
                         fileStream.Close();
                     }
@@ -264,11 +281,13 @@ namespace RingTone
         {
             // Only the length is needed, so playback stops as soon as metadata is available.
             MediaPlaybackFull.Stop();
-            App.DetailViewModel.SelectedSongInfo.DurationTicks = MediaPlaybackFull.NaturalDuration.TimeSpan.Ticks;
+            songInfo.DurationTicks = MediaPlaybackFull.NaturalDuration.TimeSpan.Ticks;
             MediaPlaybackFull.Source = null;
+            fullSongFileStream.Close();
             // Saved so the duration persists and CheckSongInfoExist can skip analysis next time.
             App.ViewModel.SaveChangesToDB();
             ZuneResume();
+            resumeMediaPlayerAfterDone = false;
         }
 
         private void MediaPlayback_MediaOpened(object sender, RoutedEventArgs e)
@@ -288,6 +307,7 @@ namespace RingTone
             }
 
             ZuneResume();
+            resumeMediaPlayerAfterDone = false;
         }
 
         /// <summary>
@@ -297,8 +317,9 @@ namespace RingTone
         private void SaveRingtoneButton_Click(object sender, EventArgs e)
         {
             int outputExpectLength = 0;
-            // The download panel is still showing, so there is no measured duration to slice with.
-            if (DownloadGrid.Visibility == Visibility.Visible)
+            // The download panel is still showing, or the song is not measured, so there is no
+            // duration to slice with.
+            if (DownloadGrid.Visibility == Visibility.Visible || App.DetailViewModel.SelectedSongInfo.DurationTicks == 0)
             {
                 MessageBox.Show("請先下載及編輯鈴聲，然後再按這個按鈕保存。", "請先下載", MessageBoxButton.OK);
                 return;
@@ -347,12 +368,17 @@ namespace RingTone
 
                     fileStream.Close();
                 }
+                else
+                {
+                    // The song's file is gone, so there is no clip to hand to the chooser.
+                    MessageBox.Show("請先下載及編輯鈴聲，然後再按這個按鈕保存。", "請先下載", MessageBoxButton.OK);
+                    return;
+                }
             }
 
             saveRingtoneChooser.Source = new Uri("isostore:/" + tempOutputFileName);
             saveRingtoneChooser.DisplayName = App.DetailViewModel.SelectedSongInfo.MusicName;
             saveRingtoneChooser.IsShareable = true;
-            // If the file was missing, outputExpectLength stays 0 and this branch is taken.
             if (outputExpectLength <= allowSongTotalLength)
             {
                 MessageBoxResult result = MessageBox.Show("保存鈴聲時，你正在聆聽的音樂將會出現間歇性停頓，要繼續嗎?", "保存鈴聲", MessageBoxButton.OKCancel);

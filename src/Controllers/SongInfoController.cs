@@ -31,6 +31,8 @@ namespace RingTone.Controllers
         /// </summary>
         public void DownloadSongContent(SongInfoDetailViewModel viewModel, Func<bool> callbackSuccess, Func<bool> callbackFail)
         {
+            // The song being downloaded, which stays the same if another song is selected meanwhile.
+            SongInfo songInfo = viewModel.SelectedSongInfo;
             // 下載真正音樂連結內容
             WebClient wcSongContent = new WebClient();
             wcSongContent.DownloadStringCompleted += (sender, args) => 
@@ -65,9 +67,9 @@ namespace RingTone.Controllers
                     CookieAwareWebClient wc = new CookieAwareWebClient();  
                     wc.CookieContainer.Add(new Uri(GlobalSettings.SONG_COOKIE_DOMAIN), new Cookie("MusicCDN", "mp3.163.com"));
                     wc.DownloadProgressChanged += (sender1, args1) => {
-                        // Writes to the song that is selected when each event arrives, so the
-                        // bound view shows progress.
-                        viewModel.SelectedSongInfo.DownloadProgressPercent = args1.ProgressPercentage;
+                        // Writes to the song being downloaded, so the bound view shows its
+                        // progress.
+                        songInfo.DownloadProgressPercent = args1.ProgressPercentage;
                     };
 
                     wc.OpenReadCompleted += (sender1, args1) =>
@@ -85,7 +87,7 @@ namespace RingTone.Controllers
                         }
 
                         // 將下載的音樂內容存入 IsolatedStorageFile
-                        string trackName = viewModel.SelectedSongInfo.MusicId.ToString() + ".mp3";
+                        string trackName = songInfo.MusicId.ToString() + ".mp3";
                         using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication())
                         {
                             // FileMode.CreateNew throws if the file exists, so an earlier download
@@ -103,14 +105,18 @@ namespace RingTone.Controllers
                                 stream.Write(bytes, 0, bytes.Length);
                                 stream.Flush();
                                 // LocalFileName is set only after the bytes are written.
-                                viewModel.SelectedSongInfo.LocalFileName = trackName;
+                                songInfo.LocalFileName = trackName;
                             }
                         }
 
                         // 換邊畫面顯示成可下載可編輯版型
-                        viewModel.EditPanelVisibility = Visibility.Visible;
-                        // Both panels are shown only after the file is saved.
-                        viewModel.DownloadPanelVisibility = Visibility.Visible;
+                        if (viewModel.SelectedSongInfo == songInfo)
+                        {
+                            viewModel.EditPanelVisibility = Visibility.Visible;
+                            // Both panels are shown only after the file is saved, and only while
+                            // the downloaded song is the selected one.
+                            viewModel.DownloadPanelVisibility = Visibility.Visible;
+                        }
 
                         if (callbackSuccess != null)
                         {

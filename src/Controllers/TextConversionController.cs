@@ -19,7 +19,7 @@ namespace RingTone.Controllers
         /// <summary>
         /// Shows the shared tray progress indicator, downloads the TRANSLATE_URL page for the
         /// trimmed, URL-encoded input, and passes the decoded text between beginTag and endTag to
-        /// callback. Callback is never called on cancel or error.
+        /// callback. Callback is never called on cancel, error or a page without both tags.
         /// </summary>
         public void TranslateTradToSimp(string inputText, Func<string, bool> callback)
         {
@@ -55,9 +55,13 @@ namespace RingTone.Controllers
                 string result = args.Result;
                 int beginPosition = result.IndexOf(beginTag);
                 int endPosition = result.IndexOf(endTag);
+                // A page without either tag, such as a changed layout, holds no keyword.
+                if (beginPosition < 0 || endPosition < 0)
+                {
+                    return;
+                }
                 // The text starts right after beginTag's 6 characters: with beginTag at 10 and
-                // endTag at 20, it is taken from index 16 with length 4. Both tags must be
-                // present, or Substring throws.
+                // endTag at 20, it is taken from index 16 with length 4.
                 string simpText = result.Substring(beginPosition + beginTag.Length, endPosition - beginPosition - beginTag.Length);
                 // The text is cut from raw HTML, so entities are decoded before it is used as a
                 // keyword.

@@ -267,16 +267,13 @@ namespace System.Windows.Controls
             }
         }
 
-        // Takes over the stream: reads it whole, closes it, measures its MP3 frames and raises
-        // MediaOpened. Media that can't be read raises nothing.
+        // Reads the stream whole, leaving it open for its owner to close, measures its MP3 frames
+        // and raises MediaOpened. Media that can't be read raises nothing.
         public void SetSource(Stream stream)
         {
             MemoryStream media = new MemoryStream();
-            using (stream)
-            {
-                stream.Position = 0;
-                stream.CopyTo(media);
-            }
+            stream.Position = 0;
+            stream.CopyTo(media);
             media.Position = 0;
             try
             {

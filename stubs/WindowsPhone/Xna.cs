@@ -18,6 +18,10 @@ namespace Microsoft.Xna.Framework
         public void Start()
         {
         }
+
+        public void Stop()
+        {
+        }
     }
 
     public static class FrameworkDispatcher

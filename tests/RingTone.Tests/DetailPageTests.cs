@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -55,6 +56,15 @@ namespace RingTone.Tests
             }
         }
 
+        private static void WriteFile(string name, byte[] bytes)
+        {
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            using (Stream file = store.OpenFile(name, FileMode.Create))
+            {
+                file.Write(bytes, 0, bytes.Length);
+            }
+        }
+
         // The bytes that the page cuts for the sliders, from a file that may end in an ID3v1 tag.
         private static byte[] Clip(byte[] mp3, int headerLength, TimeSpan duration, double startMs, double lengthMs)
         {
@@ -99,6 +109,25 @@ namespace RingTone.Tests
             Assert.Equal(new[] { "刘若英", "周杰伦" }, App.ViewModel.HistoryListItems.Select(s => s.AuthorName));
             Assert.Same(song, App.ViewModel.HistoryListItems[0]);
             Assert.Contains(MessageBox.Shown, text => text.StartsWith("《鈴聲王》需要分析下載的歌曲"));
+
+            // Another song is picked before a download ends: the file, history and duration stay
+            // with the downloaded song, and the other song's page offers no editing.
+            App app = (App)Application.Current;
+            app.RootFrame.GoBack();
+            page = Pick(app, (MainPage)app.RootFrame.Content, "童话 光良", "RandomListBox");
+            SongInfo downloaded = App.DetailViewModel.SelectedSongInfo;
+            ManualResetEventSlim picked = new ManualResetEventSlim();
+            downloaded.PropertyChanged += (sender, e) => picked.Wait(TimeSpan.FromSeconds(10));
+            Find<Button>(page, "DownloadButton").Tap();
+            app.RootFrame.GoBack();
+            page = Pick(app, (MainPage)app.RootFrame.Content, "爱情转移 陈奕迅", "RandomListBox");
+            picked.Set();
+            Phone.WaitFor(() => App.ViewModel.HistoryListItems.Count == 3);
+            Assert.Contains(downloaded, App.ViewModel.HistoryListItems);
+            Assert.Equal("102.mp3", downloaded.LocalFileName);
+            Phone.WaitFor(() => downloaded.DurationTicks != 0);
+            Assert.Null(App.DetailViewModel.SelectedSongInfo.LocalFileName);
+            Assert.Equal(Visibility.Collapsed, Find<Grid>(page, "EditGrid").Visibility);
         }
 
         [Fact]
@@ -113,9 +142,24 @@ namespace RingTone.Tests
             Assert.Equal(Visibility.Collapsed, Find<Border>(page, "DownloadProgress").Visibility);
             Assert.Equal(0, song.DurationTicks);
 
+            // Unmeasured, the song is not cut for a preview.
+            Find<Button>(page, "PlayButton").Tap();
+
             Find<Button>(page, "AnalystSongDurationButton").Tap();
             Assert.Equal(TimeSpan.FromSeconds(33), song.Duration);
             Assert.Equal(song.DurationTicks, new SongInfoDataContext("Data Source=isostore:/songInfo.sdf").Items.Single().DurationTicks);
+
+            // A stored song whose file cannot be read stays unmeasured once the analysis has
+            // hidden the download panel, and is not cut for saving.
+            WriteFile("105.mp3", new byte[4096]);
+            App.ViewModel.AddSongInfo(new SongInfo { MusicId = 105, MusicName = "爱情转移", AuthorName = "陈奕迅", DownloadProgressPercent = 100, LocalFileName = "105.mp3" });
+            App app = (App)Application.Current;
+            app.RootFrame.GoBack();
+            page = Pick(app, (MainPage)app.RootFrame.Content, "爱情转移 陈奕迅", "RandomListBox");
+            Find<Button>(page, "AnalystSongDurationButton").Tap();
+            Assert.Equal(Visibility.Collapsed, Find<Grid>(page, "DownloadGrid").Visibility);
+            ((ApplicationBarIconButton)page.ApplicationBar.Buttons.Single()).Tap();
+            Assert.Equal("請先下載及編輯鈴聲，然後再按這個按鈕保存。", MessageBox.Shown.Last());
         }
 
         [Fact]

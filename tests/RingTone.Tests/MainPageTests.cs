@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -90,10 +91,17 @@ namespace RingTone.Tests
             searchBox.Type("童話");
             searchBox.ReleaseKey(Key.Enter);
             Phone.WaitFor(() => Phone.Requests("www.youdao.com/m/missing") == 1);
+            // Nor does a page without the tags, and it throws nothing.
+            Exception thrown = null;
+            app.UnhandledException += (sender, e) => thrown = e.ExceptionObject;
+            GlobalSettings.TRANSLATE_URL = "http://idj.163.com/idj/gpls?gedanId=0&q={0}";
+            searchBox.ReleaseKey(Key.Enter);
+            Phone.WaitFor(() => Phone.Requests("idj.163.com/idj/gpls?gedanId=0") == 1);
             GlobalSettings.TRANSLATE_URL = translateUrl;
             searchBox.ReleaseKey(Key.Enter);
             Phone.WaitFor(() => Phone.Rows((ListBox)page.FindName("SearchListBox")).SequenceEqual(new[] { "童话 光良" }));
             Assert.Equal(searches + 1, Phone.Requests("idj.163.com/idj/sm"));
+            Assert.Null(thrown);
         }
     }
 }
