@@ -84,20 +84,20 @@ namespace RingTone.Models
         {
             get
             {
-                return _altMucisId;
+                return _altMusicId;
             }
             set
             {
-                if (_altMucisId != value)
+                if (_altMusicId != value)
                 {
                     NotifyPropertyChanging("AltMusicId");
-                    _altMucisId = value;
+                    _altMusicId = value;
                     NotifyPropertyChanged("AltMusicId");
                 }
             }
         }
 
-        private int _altMucisId;
+        private int _altMusicId;
 
         [Column]
         public int MusicType
