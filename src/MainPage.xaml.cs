@@ -82,9 +82,9 @@ namespace RingTone
         // 利用 songInfoController 取得歌曲隨機清單並傳入頁面主要內容列表
         private void LoadRandomListContent()
         {
-            // 253 is passed as musicType and formatted into SONG_RANDOM_LIST_URL.
+            // ALLNEW (253) is passed as musicType and formatted into SONG_RANDOM_LIST_URL.
             Controller.GetRandomList(
-                253, 
+                (int)GlobalSettings.MUSICTYPE.ALLNEW, 
                 (DataContext as MainViewModel).RandomListItems);
         }
 
