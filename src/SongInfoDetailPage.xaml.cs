@@ -244,24 +244,22 @@ namespace RingTone
 
                         long postTailFileBytesCount = fileStream.Length - songHeaderLength;
 
-                        double songLength = postTailFileBytesCount;
                         // Slider values are in ms. Example: 4,000,000 usable bytes, 200 s song,
                         // start 30000 ms gives 4,000,000 / 200 * 30 = 600,000.
-                        long startStamp = long.Parse(Math.Floor(songLength / App.DetailViewModel.SelectedSongInfo.Duration.TotalSeconds * StartPositionSlider.Value / 1000).ToString());
+                        long startStamp = (long)Math.Floor(postTailFileBytesCount / App.DetailViewModel.SelectedSongInfo.Duration.TotalSeconds * StartPositionSlider.Value / 1000);
                         // Same rate times clip length: 20000 ms gives 20,000 * 20 = 400,000 bytes.
                         // A clip running past the end reads fewer bytes, leaving zeros at the
                         // tail.
-                        byte[] buff = new byte[Int32.Parse(Math.Floor(postTailFileBytesCount / App.DetailViewModel.SelectedSongInfo.Duration.TotalSeconds * DurationSlider.Value / 1000).ToString())];
+                        byte[] buff = new byte[(int)Math.Floor(postTailFileBytesCount / App.DetailViewModel.SelectedSongInfo.Duration.TotalSeconds * DurationSlider.Value / 1000)];
                         fileStream.Seek(startStamp, SeekOrigin.Begin);
-                        fileStream.Read(buff, 0, Int32.Parse(buff.Length.ToString()));
+                        fileStream.Read(buff, 0, buff.Length);
 
 
-                        string strTmpFile = tempPreviewFileName;
-                        if (storageFile.FileExists(strTmpFile))
+                        if (storageFile.FileExists(tempPreviewFileName))
                         {
-                            storageFile.DeleteFile(strTmpFile);
+                            storageFile.DeleteFile(tempPreviewFileName);
                         }
-                        using (IsolatedStorageFileStream tempFileStream = new IsolatedStorageFileStream(strTmpFile, FileMode.Create, storageFile))
+                        using (IsolatedStorageFileStream tempFileStream = new IsolatedStorageFileStream(tempPreviewFileName, FileMode.Create, storageFile))
                         {
                             tempFileStream.Write(buff, 0, buff.Length);
                             tempFileStream.Flush();
@@ -348,19 +346,17 @@ namespace RingTone
 
                     long postTailFileBytesCount = fileStream.Length - songHeaderLength;
 
-                    double songLength = postTailFileBytesCount;
-                    long startStamp = long.Parse(Math.Floor(songLength / App.DetailViewModel.SelectedSongInfo.Duration.TotalSeconds * StartPositionSlider.Value / 1000).ToString());
-                    byte[] buff = new byte[Int32.Parse(Math.Floor(postTailFileBytesCount / App.DetailViewModel.SelectedSongInfo.Duration.TotalSeconds * DurationSlider.Value / 1000).ToString())];
+                    long startStamp = (long)Math.Floor(postTailFileBytesCount / App.DetailViewModel.SelectedSongInfo.Duration.TotalSeconds * StartPositionSlider.Value / 1000);
+                    byte[] buff = new byte[(int)Math.Floor(postTailFileBytesCount / App.DetailViewModel.SelectedSongInfo.Duration.TotalSeconds * DurationSlider.Value / 1000)];
                     fileStream.Seek(startStamp, SeekOrigin.Begin);
-                    fileStream.Read(buff, 0, Int32.Parse(buff.Length.ToString()));
-                    outputExpectLength = buff.Count();
+                    fileStream.Read(buff, 0, buff.Length);
+                    outputExpectLength = buff.Length;
 
-                    string strTmpFile = tempOutputFileName;
-                    if (storageFile.FileExists(strTmpFile))
+                    if (storageFile.FileExists(tempOutputFileName))
                     {
-                        storageFile.DeleteFile(strTmpFile);
+                        storageFile.DeleteFile(tempOutputFileName);
                     }
-                    using (IsolatedStorageFileStream tempFileStream = new IsolatedStorageFileStream(strTmpFile, FileMode.Create, storageFile))
+                    using (IsolatedStorageFileStream tempFileStream = new IsolatedStorageFileStream(tempOutputFileName, FileMode.Create, storageFile))
                     {
                         tempFileStream.Write(buff, 0, buff.Length);
                         tempFileStream.Flush();
