@@ -113,11 +113,11 @@ namespace RingTone
         /// </summary>
         private void CheckSongInfoExist()
         {
-            List<SongInfo> songinfo = (from song in App.ViewModel.HistoryListItems where song.MusicId == App.DetailViewModel.SelectedSongInfo.MusicId select song).ToList();
+            List<SongInfo> songInfoInHistory = (from song in App.ViewModel.HistoryListItems where song.MusicId == App.DetailViewModel.SelectedSongInfo.MusicId select song).ToList();
 
-            if (songinfo.Count() > 0)
+            if (songInfoInHistory.Count() > 0)
             {
-                App.DetailViewModel.SelectedSongInfo = songinfo[0];
+                App.DetailViewModel.SelectedSongInfo = songInfoInHistory[0];
             }
 
 
